@@ -40,10 +40,15 @@ static char *readAll(const char *fileName)
     return text;
 }
 
-static int same(const char *start, const char *end, const char *name)
+static void trim(char **start, char **end)
 {
-    while (start < end && isspace((unsigned char)*start)) start++;
-    while (end > start && isspace((unsigned char)end[-1])) end--;
+    while (*start < *end && isspace((unsigned char)**start)) ++*start;
+    while (*end > *start && isspace((unsigned char)(*end)[-1])) --*end;
+}
+
+static int same(char *start, char *end, const char *name)
+{
+    trim(&start, &end);
     return (size_t)(end - start) == strlen(name) && !strncasecmp(start, name, end - start);
 }
 
@@ -76,8 +81,7 @@ int GetPrivateProfileString(const char16_t *section, const char16_t *key, const 
     if (text) line = find(text, sectionName, keyName, &end);
     if (line) {
         char *start = strchr(line, '=') + 1, *stop = strchr(start, '\n');
-        while (start < stop && isspace((unsigned char)*start)) start++;
-        while (stop > start && isspace((unsigned char)stop[-1])) stop--;
+        trim(&start, &stop);
         value = convert("UTF-16LE", "UTF-8", start, stop - start, &len);
         len /= 2;
     } else
